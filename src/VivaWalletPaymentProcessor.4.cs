@@ -119,8 +119,8 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
             TransactionEntity transactionEntity = StorageHelper.CreateTransactionEntity(paymentItemId, request, response, isRerfund);
             if (paymentEntity == null)
                 return;
-            this.Storage.InsertOrUpdate<PaymentEntity>(paymentEntity);
-            this.Storage.Insert<TransactionEntity>(transactionEntity);
+            this.Storage.InsertOrUpdate(paymentEntity);
+            this.Storage.Insert(transactionEntity);
         }
 
         public void ReturnPayment(

@@ -122,7 +122,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers
         /// The same receipt body is printed twice, merchant copy then customer copy, with a cut
         /// between.
         /// </summary>
-        internal static XElement CreateDoc(VivaWallet.Response response, decimal sum)
+        internal static XElement CreateDoc(this VivaWallet.Response response, decimal sum)
         {
             var doc = new XElement("doc");
 

@@ -148,11 +148,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Resources {
         
         /// <summary>
         ///   Looks up a localized string similar to Pay with tips request
-        ///Order sum:{0}
-        ///TotalSumWithTips:{1}
-        ///ClientTransactionId:{2}
-        ///ProcessInfo:{3}
-        ///.
+        ///TotalSumWithTips:{0}.
         /// </summary>
         public static string PaymentProcessor_Pay_TotalWithTipsContinue {
             get {
