@@ -312,7 +312,11 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 request.Timeout = WaitingTimeFromVivaWalled;
 
                 var response = (HttpWebResponse)request.GetResponse();
-                var answ = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                // The body is closed once read, so its connection goes back to the pool; an
+                // open one holds a connection and the following polls wait for it.
+                string answ;
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    answ = reader.ReadToEnd();
 
                 PluginContext.Log.Info($"code: {response.StatusCode} message: {response.StatusDescription} body: {answ}");
                 // 202 returns the body with no error, and the poll loop decides by Message.
@@ -366,7 +370,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 wrequest.Method = "DELETE";
 
                 var response = (HttpWebResponse)wrequest.GetResponse();
-                var answer = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                string answer;
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    answer = reader.ReadToEnd();
 
                 PluginContext.Log.Info($"code: {response.StatusCode} message: {response.StatusDescription} body: {answer}");
                 if ((int)response.StatusCode >= 200 && (int)response.StatusCode < 300)
