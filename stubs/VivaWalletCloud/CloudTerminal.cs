@@ -56,15 +56,16 @@ namespace VivaWalletCloud
 
         private void Listen()
         {
-            while (listener.IsListening)
+            while (true)
             {
                 HttpListenerContext context;
                 try
                 {
                     context = listener.GetContext();
                 }
-                catch (Exception) when (!listener.IsListening)
+                catch (Exception)
                 {
+                    // The listener was closed.
                     return;
                 }
                 try
