@@ -69,7 +69,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                      x => ZReportHelper.PrintZReport(x.Item1, x.Item2,paymentSystem.Storage)
                  ));
 
-                PluginContext.Operations.RegisterExternalOperation<string, string>("VivaWalletPaymentPlugin",
+                this.subscriptions.Push(PluginContext.Operations.RegisterExternalOperation<string, string>("VivaWalletPaymentPlugin",
               "GetSettings",
                 args =>
                 {
@@ -85,7 +85,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                     };
 
                     return JsonConvert.SerializeObject(settings);
-                });
+                }));
             
 
            // Runs last, after all registrations, and blocks until a WPF dispatcher exists for the
