@@ -3,6 +3,7 @@ using System.Linq;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.Encrypt;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.Enums;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers;
+using Brarovo.Front.Api.VivaWalletPaymentPlugin.Resources;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet.Operations;
 using Newtonsoft.Json;
@@ -90,6 +91,14 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Tests
             calls = 0;
             Assert.Throws<TimeoutException>(() => RetryHelper.ExecuteWithRetry(failTwice, 3, TimeSpan.Zero, ex => !(ex is TimeoutException)));
             Assert.Equal(1, calls);
+        }
+
+        [Fact]
+        public void Resources_FormatWithTheValuesTheirCallersGive()
+        {
+            Assert.EndsWith("TotalSumWithTips:35.00", string.Format(Resource.PaymentProcessor_Pay_TotalWithTipsContinue, 35.00m));
+            Assert.Equal("Order: 41.00, pay: 30.00", string.Format(Resource.CollectData_PayWithTipsOrderSumPayd, "41.00", "30.00"));
+            Assert.Equal("Your tipping: 5.00", string.Format(Resource.CollectData_YourTipping, "5.00"));
         }
 
         [Fact]
