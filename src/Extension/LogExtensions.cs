@@ -1,4 +1,3 @@
-using System.IO;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties;

@@ -161,7 +161,7 @@ namespace VivaWalletCloud
         {
             var request = session.Request;
             var amount = (int)request["amount"];
-            var total = amount + ((int?)request["tipAmount"] ?? 0);
+            var total = Total(request);
             string declined = null;
             if (session.Kind == "sale")
             {
@@ -175,12 +175,11 @@ namespace VivaWalletCloud
                 var parentId = (string)request["parentSessionId"];
                 if (parentId == null || !sessions.TryGetValue(parentId, out var sale) || sale.Kind != "sale" || sale.Result == null || !(bool)sale.Result["success"])
                     declined = "Refund declined: no approved sale " + parentId;
-                else if (amount > sale.Total - sale.Refunded)
+                else if (amount > Total(sale.Request) - sale.Refunded)
                     declined = "Refund declined: amount is more than is left to refund";
                 else
                     sale.Refunded += amount;
             }
-            session.Total = total;
             var result = Echo(request);
             result["success"] = declined == null;
             result["message"] = declined ?? "Transaction successful";
@@ -201,6 +200,8 @@ namespace VivaWalletCloud
             var names = new[] { "sessionId", "terminalId", "cashRegisterId", "amount", "currencyCode", "merchantReference", "tipAmount", "isvDetails" };
             return new JObject(names.Select(name => new JProperty(name, request[name])));
         }
+
+        private static int Total(JObject request) => (int)request["amount"] + ((int?)request["tipAmount"] ?? 0);
 
         private static JObject Detail(string detail) => new JObject { ["detail"] = detail };
 
@@ -223,7 +224,6 @@ namespace VivaWalletCloud
             public JObject Result;
             public int Reads;
             public bool Aborted;
-            public int Total;
             public int Refunded;
         }
     }
