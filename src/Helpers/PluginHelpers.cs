@@ -14,7 +14,8 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers
 {
     internal static class PluginHelpers
     {       
-        private const string Pin = "12344321";
+        // The plug-in user's pin is the operator's setting.
+        private static string Pin => Settings.Default.pin;
         
         internal static Data.Security.ICredentials GetCredentials(this IOperationService operationService)
         {

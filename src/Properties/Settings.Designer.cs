@@ -172,5 +172,14 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties {
                 return ((bool)(this["ShowCancleButton"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("12344321")]
+        public string pin {
+            get {
+                return ((string)(this["pin"]));
+            }
+        }
     }
 }

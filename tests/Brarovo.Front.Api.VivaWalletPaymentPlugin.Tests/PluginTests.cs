@@ -103,7 +103,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Tests
         public void TipDonation_IsPaidSilentlyWithTheSavedCardDetails_OnlyWhenSilentPayIsSet()
         {
             test.StartPlugin();
-            var credentials = test.Host.AuthenticateByPin("12344321");
+            var credentials = test.Host.AuthenticateByPin("5791");
             var card = new PaymentAdditionalData { SilentPay = true, TipAmount = 5m, CardNumber = "483192******3905", CardType = "Visa DEBIT" };
 
             var silent = (PaymentItem)test.Host.AddDonation(test.Order, test.Tips, test.VivaWallet, Data(card), false, 5m, credentials, null);

@@ -21,7 +21,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Tests
 
         public TestHost()
         {
-            Host.Users.Add(new User { Name = "Plug-in user", Pin = "12344321" });
+            // The plug-in user's pin, as the operator sets it in the plug-in's settings.
+            Settings.Default["pin"] = "5791";
+            Host.Users.Add(new User { Name = "Plug-in user", Pin = "5791" });
             Host.PaymentTypes.Add(VivaWallet);
             Tips.PaymentTypes.Add(VivaWallet);
             Host.DonationTypes.Add(Tips);
