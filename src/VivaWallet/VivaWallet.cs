@@ -105,9 +105,19 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 var resp = webEx.Response?.GetResponseStream();
                 if (resp != null)
                 {
-                    var answer = new StreamReader(resp).ReadToEnd();
+                    string answer;
+                    using (var reader = new StreamReader(resp))
+                        answer = reader.ReadToEnd();
                     _log.DebugError(answer);
-                    Response response = JsonConvert.DeserializeObject<Response>(answer);
+                    Response response = null;
+                    try
+                    {
+                        response = JsonConvert.DeserializeObject<Response>(answer);
+                    }
+                    catch (JsonException)
+                    {
+                        // Not JSON, such as an HTML error page: the raw body is the error.
+                    }
                     if (!string.IsNullOrEmpty(response?.Message))
                     {
                         error = response.Message;
@@ -426,7 +436,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
 
             if (resp != null)
             {
-                var answer = new StreamReader(resp).ReadToEnd();
+                string answer;
+                using (var reader = new StreamReader(resp))
+                    answer = reader.ReadToEnd();
                 error = answer;
                 PluginContext.Log.Info(answer);
 
@@ -443,7 +455,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
             var resp = webex.Response?.GetResponseStream();
             if (resp != null)
             {
-                var answer = new StreamReader(resp).ReadToEnd();
+                string answer;
+                using (var reader = new StreamReader(resp))
+                    answer = reader.ReadToEnd();
                 PluginContext.Log.DebugError("st", answer);
                 error = webex.Message;
                 return answer;

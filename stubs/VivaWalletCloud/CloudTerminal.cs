@@ -80,14 +80,15 @@ namespace VivaWalletCloud
             }
         }
 
-        private (int status, JObject body) Handle(HttpListenerRequest request)
+        private (int status, JToken body) Handle(HttpListenerRequest request)
         {
             var path = request.Url.AbsolutePath;
             var body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
             if (request.HttpMethod == "POST" && path == "/connect/token")
                 return IssueToken(request.Headers["Authorization"], body);
+            // Outside the API the web server answers with its own HTML page.
             if (!path.StartsWith("/ecr/"))
-                return (404, Detail("Not found: " + path));
+                return (404, new JValue("<html><body><h1>404 Not Found</h1></body></html>"));
             var authorization = request.Headers["Authorization"] ?? string.Empty;
             if (!authorization.StartsWith("Bearer ") || !tokens.Contains(authorization.Substring(7)))
                 return (401, new JObject { ["message"] = "Unauthorized" });
@@ -207,11 +208,12 @@ namespace VivaWalletCloud
 
         private string Digits(int count) => new string(Enumerable.Range(0, count).Select(_ => (char)('0' + random.Next(10))).ToArray());
 
-        private static void Answer(HttpListenerContext context, (int status, JObject body) answer)
+        private static void Answer(HttpListenerContext context, (int status, JToken body) answer)
         {
-            var bytes = Encoding.UTF8.GetBytes(answer.body?.ToString() ?? string.Empty);
+            var page = answer.body as JValue;
+            var bytes = Encoding.UTF8.GetBytes(page != null ? (string)page : answer.body?.ToString() ?? string.Empty);
             context.Response.StatusCode = answer.status;
-            context.Response.ContentType = "application/json";
+            context.Response.ContentType = page != null ? "text/html" : "application/json";
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();

@@ -61,13 +61,18 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Tests
         }
 
         [Fact]
-        public void UnknownClientOrTerminal_GivesNoResponseAndAnError()
+        public void UnknownClientOrTerminalOrTokenAddress_GivesNoResponseAndAnError()
         {
             ISVSettings.ISV_clientId = "someone-else";
             Assert.Null(VivaWallet.VivaWallet.Sale(Sale(1m, 0m), CancellationToken.None, out var error));
             Assert.Equal("Invalid client credentials", error);
 
             ISVSettings.ISV_clientId = "isv-client";
+            Settings.Default["auth_server"] = Settings.Default.server + "accounts/";
+            Assert.Null(VivaWallet.VivaWallet.Sale(Sale(1m, 0m), CancellationToken.None, out error));
+            Assert.Contains("404 Not Found", error);
+            Settings.Default["auth_server"] = Settings.Default.server;
+
             Settings.Default["terminal_id"] = "99999999";
             Assert.Null(VivaWallet.VivaWallet.Sale(Sale(1m, 0m), CancellationToken.None, out error));
             Assert.Contains("404", error);
