@@ -23,9 +23,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.WpfWindow
                 this.closeBtn.Visibility = Visibility.Hidden;
             }
 
-            // This static event holds a reference to this window, and the window never
-            // unsubscribes.
+            // The static event holds a reference to this window until the window is closed.
             VivaWallet.VivaWallet.OperationStatusUpdate += HandleOperationStatusUpdate;
+            Closed += (sender, e) => VivaWallet.VivaWallet.OperationStatusUpdate -= HandleOperationStatusUpdate;
         }
 
         private void closeBtn_Click(object sender, RoutedEventArgs e)
