@@ -111,12 +111,20 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 var response = we.Response?.GetResponseStream();
                 if (response != null)
                 {
-                    var responseString = new StreamReader(response).ReadToEnd();
+                    string responseString;
+                    using (var reader = new StreamReader(response))
+                        responseString = reader.ReadToEnd();
                     _log.DebugError(responseString);
                     // Tries to read a JSON Message from the error body and falls back to the raw
-                    // body; a non-JSON body makes DeserializeObject throw, which escapes this
-                    // handler.
-                    var errorResponse = JsonConvert.DeserializeObject<Response>(responseString);
+                    // body, also when the body is not JSON.
+                    Response errorResponse = null;
+                    try
+                    {
+                        errorResponse = JsonConvert.DeserializeObject<Response>(responseString);
+                    }
+                    catch (JsonException)
+                    {
+                    }
                     if (!string.IsNullOrEmpty(errorResponse?.Message))
                     {
                         error = errorResponse?.Message;
@@ -214,10 +222,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                     aborted = true;
                 }
 
-                // This check has no cancel_requested guard, so while the token stays cancelled a
-                // DELETE is sent, and the cancel stopwatch restarted, on every pass until a result
-                // arrives or an error returns.
-                if (token.IsCancellationRequested)
+                // The cancel_requested guard stops a second DELETE when the timeout has already
+                // cancelled the session in this pass.
+                if (!cancel_requested && token.IsCancellationRequested)
                 {
                     //если была нажата кнопка прервать транзакцию
                     UpdateOperationStatus(Resource.OperationAbortedPleaseTryAgain);
@@ -241,9 +248,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 _log.DebugInfo("response_string is", response_string);
 
                 // A timed-out poll is retried without sleeping here, as GET already waits one
-                // second first. errorCount starts at 0 and the check is <=, so up to six retries
+                // second first. errorCount starts at 0 and the check is <, so up to five retries
                 // happen. Retries stop once the session is aborted.
-                if (!aborted && needRepeat && errorCount <= MaxWaitingTimeAttempt)
+                if (!aborted && needRepeat && errorCount < MaxWaitingTimeAttempt)
                 {
                     //если таймаут соединения то повторять запросы — не более 5 раз 
                     _log.DebugWarn("error is ", error);
@@ -315,8 +322,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                   Formatting = Formatting.Indented
 				});
                 var uri = Settings.Default.server.TrimEnd('/') + "/" + path.TrimStart('/');
-                // This WebClient is never disposed.
-                var wc = new WebClient();
+                using var wc = new WebClient();
 
                 wc.Headers.Add("Content-Type", "application/json");
                 wc.Encoding = Encoding.UTF8;
@@ -365,7 +371,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 request.Method = "GET";
                 request.Timeout = WaitingTimeFromVivaWalled; //10 секунд ожидание ответа от веривы
                 var resp = (HttpWebResponse)request.GetResponse();
-                var response_string = new StreamReader(resp.GetResponseStream()).ReadToEnd();
+                string response_string;
+                using (var reader = new StreamReader(resp.GetResponseStream()))
+                    response_string = reader.ReadToEnd();
                 PluginContext.Log.Info(string.Format("code: {0} message: {1} body: {2}", resp.StatusCode, resp.StatusDescription,
                     response_string));
                 // 202 means the session is still being handled; it falls inside the 2xx range
@@ -420,7 +428,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 request.Headers.Add("Authorization", "Bearer " + token);
                 request.Method = "DELETE";
                 var resp = (HttpWebResponse)request.GetResponse();
-                var response_string = new StreamReader(resp.GetResponseStream()).ReadToEnd();
+                string response_string;
+                using (var reader = new StreamReader(resp.GetResponseStream()))
+                    response_string = reader.ReadToEnd();
                 PluginContext.Log.Info(string.Format("code: {0} message: {1} body: {2}", resp.StatusCode, resp.StatusDescription,
                     response_string));
                 if ((int)resp.StatusCode >= 200 && (int)resp.StatusCode < 300)
@@ -477,7 +487,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
             error = webex.Message;
             if (response != null)
             {
-                var responseString = new StreamReader(response).ReadToEnd();
+                string responseString;
+                using (var reader = new StreamReader(response))
+                    responseString = reader.ReadToEnd();
                 error = responseString;
                 PluginContext.Log.Info(responseString);
             }
@@ -494,7 +506,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
             var response = webex.Response?.GetResponseStream();
             if (response != null)
             {
-                var st = new StreamReader(response).ReadToEnd();
+                string st;
+                using (var reader = new StreamReader(response))
+                    st = reader.ReadToEnd();
                 PluginContext.Log.DebugError("st", st);
 
                 error = webex.Message;
