@@ -197,7 +197,8 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
             int countAttempts = 0;
             while (true)
             {
-                // The cancel_requested guard sends the timeout abort only once.
+                // The cancel_requested guards send one abort, for the timeout or the cancel,
+                // whichever comes first.
                 if (!cancel_requested && sw.Elapsed >= Settings.Default.timeout)
                 {
                     UpdateOperationStatus(Resource.TransactionFailedPleaseTryAgain);
@@ -205,7 +206,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                     is_stopped_by_client = true;
                 }
 
-                if (token.IsCancellationRequested)
+                if (!cancel_requested && token.IsCancellationRequested)
                 {
                     UpdateOperationStatus(Resource.OperationAbortedPleaseTryAgain);
                     StopProcessing(request, out error, token_response, out sw, out cancel_requested);
@@ -223,9 +224,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 var response_string = GET("/ecr/isv/v1/sessions/" + request.SessionId, out error, token_response?.access_token, out var needRepeat);
 
                 _log.DebugInfo("response_string is", response_string);
-                // A GET timeout is retried while countAttempts is 0 through 5, which allows six
+                // A GET timeout is retried while countAttempts is 0 through 4, which allows five
                 // retries. There are no retries after an abort, and the sleep below is skipped.
-                if (!is_stopped_by_client && needRepeat && countAttempts <= MaxWaitingTimeAttempt)
+                if (!is_stopped_by_client && needRepeat && countAttempts < MaxWaitingTimeAttempt)
                 {
                     _log.DebugWarn("error is ", error);
                     countAttempts++;
@@ -275,7 +276,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
 
                 // Trimming both sides leaves exactly one slash between server and path.
                 var url = Settings.Default.server.TrimEnd('/') + "/" + path.TrimStart('/');
-                var wc = new WebClient();
+                using var wc = new WebClient();
                 wc.Headers.Add("Content-Type", "application/json");
                 wc.Encoding = Encoding.UTF8;
                 wc.Headers.Add("Authorization", "Bearer " + token);
