@@ -17,9 +17,25 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Storage
 
         private static ILog Log => PluginContext.Log;
 
+        private readonly SqlCeConnection connection;
+
         public DataContext(SqlCeConnection fileOrServerOrConnection)
             : base(fileOrServerOrConnection)
         {
+            connection = fileOrServerOrConnection;
+        }
+
+        /// <summary>
+        /// The base context does not own a connection it is given; this one owns it.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                connection.Dispose();
+            }
+
+            base.Dispose(disposing);
         }
 
         internal PaymentEntity TryGetPaymentById(Guid paymentd)
