@@ -100,7 +100,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                 // The terminal response is kept as rollback data; ReturnPayment needs its
                 // SessionId and TipAmount.
                 context.SetRollbackData<Response>(response);
-                context.SetInfoForReports(response.PrimaryAccountNumberMasked, saleResponse.BankId);
+                context.SetInfoForReports(response.PrimaryAccountNumberMasked, cardType);
                 if (tips != null)
                     this.ProcessTips(response, order, tips, operationService, context);
                 if (!Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.print_receipt)
