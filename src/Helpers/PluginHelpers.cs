@@ -176,7 +176,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers
             doc.Add(new XElement("center", response.PrimaryAccountNumberMasked));
             doc.Add(new XElement("center", "SALE:"));
             doc.Add(new XElement("center", response.Amount + " " + Settings.Default.currency));
-            doc.Add(new XElement("pair", new XAttribute("left", "SUM"), new XAttribute("right", string.Format("{0} EUR", sum))));
+            doc.Add(new XElement("pair", new XAttribute("left", "SUM"), new XAttribute("right", string.Format("{0} {1}", sum, Settings.Default.currency))));
             doc.Add(new XElement("center", "Transaction approved"));
             doc.Add(new XElement("pair", new XAttribute("left", "TID"), new XAttribute("right", response.TerminalId.Trim())));
             doc.Add(new XElement("pair", new XAttribute("left", "RRN"), new XAttribute("right", response.RetrievalReferenceNumber)));
