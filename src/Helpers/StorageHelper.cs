@@ -11,8 +11,8 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers
     public static class StorageHelper
     {
         /// <summary>
-        /// Takes the first cafe session. If there is none, or cashier is null, the error is logged
-        /// and an empty entity is returned instead of throwing.
+        /// Takes the first cafe session. If there is none, or cashier is null, that field stays
+        /// empty; any other error is logged and an empty entity is returned instead of throwing.
         /// </summary>
         internal static PaymentEntity CreatePaymentEntity(Guid paymentItemId, Guid orderId, IUser cashier,
                 string paymentSystemKey, decimal sum, string cardTypeResp, bool isRefund)
@@ -28,8 +28,8 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers
                 {
                     PaymentId = paymentItemId,
                     OrderId = orderId,
-                    CafeSessionId = cafeSession.Id,
-                    CashierName = cashier.Name,
+                    CafeSessionId = cafeSession?.Id ?? Guid.Empty,
+                    CashierName = cashier?.Name,
                     PaymentSystemKey = paymentSystemKey,
                     PaymentDate = DateTime.Now,
                     PaymentSum = sum,
@@ -39,7 +39,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers
             }
             catch (Exception e)
             {
-                PluginContext.Log.Info($@"CreatePaymentEntity error: {e}");
+                PluginContext.Log.Error($@"CreatePaymentEntity error: {e}");
             }
 
             return paymentEntity;
