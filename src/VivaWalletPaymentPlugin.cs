@@ -49,6 +49,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         /// <summary> Link to the payment processor object. </summary>
         private static VivaWalletPaymentProcessor paymentSystem;
 
+        /// <summary> Whether the plugin started its own UI thread, which Dispose then shuts down. </summary>
+        private static bool ownsUiDispatcher;
+
         public VivaWalletPaymentPlugin()
         {
             // Runs first so a missing client id logs, shows an error and shuts the plugin down
@@ -124,6 +127,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
             if (Application.Current != null)
                 return;
 
+            ownsUiDispatcher = true;
             using (ManualResetEvent uiThreadStartedSignal = new ManualResetEvent(false))
             {
                 Thread uiThread = new Thread(delegate()
@@ -156,8 +160,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         private static void ShutdownUiDispatcher()
         {
             // The shutdown is queued instead of run at once, so work already on the dispatcher can
-            // finish first.
-            Application.Current.Dispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Normal);
+            // finish first. The host's own dispatcher is left running.
+            if (ownsUiDispatcher)
+                Application.Current.Dispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Normal);
         }
     }
 }
