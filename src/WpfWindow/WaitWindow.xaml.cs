@@ -6,7 +6,7 @@ using Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties;
 
 namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.WpfWindow
 {
-    /// <summary> Interaction logic for Wait.xaml. </summary>
+    /// <summary> Interaction logic for WaitWindow.xaml. </summary>
     public partial class WaitWindow
     {
         public static readonly RoutedCommand ExitCommand = new RoutedCommand("Exit", typeof(Window));
