@@ -113,10 +113,10 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
           string cardTypeResp,
           string request,
           string response,
-          bool isRerfund)
+          bool isRefund)
         {
-            PaymentEntity paymentEntity = StorageHelper.CreatePaymentEntity(paymentItemId, orderId, cashier, VivaWalletPaymentProcessor.PaymentSystemKey, sum, cardTypeResp, isRerfund);
-            TransactionEntity transactionEntity = StorageHelper.CreateTransactionEntity(paymentItemId, request, response, isRerfund);
+            PaymentEntity paymentEntity = StorageHelper.CreatePaymentEntity(paymentItemId, orderId, cashier, VivaWalletPaymentProcessor.PaymentSystemKey, sum, cardTypeResp, isRefund);
+            TransactionEntity transactionEntity = StorageHelper.CreateTransactionEntity(paymentItemId, request, response, isRefund);
             if (paymentEntity == null)
                 return;
             this.Storage.InsertOrUpdate(paymentEntity);

@@ -168,13 +168,13 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
       PaymentAdditionalData tipping,
       int orderNumber)
         {
-            Decimal tipsAmout = PluginHelpers.GetTipsAmout(tipping);
+            Decimal tipsAmount = PluginHelpers.GetTipsAmount(tipping);
             // The ISV amount is sent in minor units: e.g. 1.234 rounds to 1.23 and becomes 123.
             int? isvAmount = new int?((int)(Math.Round(PluginHelpers.GetIsvAmount(sum), 2) * 100M));
             string terminal_merchant_id = Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.terminal_merchant_id;
             string isvSourceCode = ISVSettings.ISV_sourceCode;
             IsvDetails isvDetails = IsvDetails.CreateNew(isvAmount, terminal_merchant_id, isvSourceCode);
-            return SaleRequest.CreateNew(transactionId.ToString(), Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.terminal_id, "braratro", PluginHelpers.ToMoney(sum), Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.currency, "braratro-order-" + orderNumber.ToString(), PluginHelpers.ToMoney(tipsAmout), isvDetails, null);
+            return SaleRequest.CreateNew(transactionId.ToString(), Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.terminal_id, "braratro", PluginHelpers.ToMoney(sum), Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.currency, "braratro-order-" + orderNumber.ToString(), PluginHelpers.ToMoney(tipsAmount), isvDetails, null);
         }
 
         /// <summary>

@@ -154,7 +154,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Helpers
             return card_type;
         }
 
-        internal static decimal GetTipsAmout(PaymentAdditionalData tipping)
+        internal static decimal GetTipsAmount(PaymentAdditionalData tipping)
         {
             if (tipping != null)
             {

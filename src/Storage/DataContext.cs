@@ -38,10 +38,10 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Storage
             base.Dispose(disposing);
         }
 
-        internal PaymentEntity TryGetPaymentById(Guid paymentd)
+        internal PaymentEntity TryGetPaymentById(Guid paymentId)
         {
             return ExecuteDatabaseOperation(() =>
-                Payments.FirstOrDefault(item => item.PaymentId == paymentd));
+                Payments.FirstOrDefault(item => item.PaymentId == paymentId));
         }
 
         /// <summary>

@@ -41,12 +41,12 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.Storage
         /// The response may be null when the terminal gave no answer, which the nullable column
         /// allows.
         /// </summary>
-        public TransactionEntity(Guid id, Guid paymentId, string request, string responce, bool isRefund)
+        public TransactionEntity(Guid id, Guid paymentId, string request, string response, bool isRefund)
         {
             Id = id;
             PaymentId = paymentId;
             Request = request;
-            Responce = responce;
+            Responce = response;
             IsRefund = isRefund;
         }
 

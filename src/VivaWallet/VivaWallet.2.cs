@@ -42,7 +42,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
         /// Used as the per-request timeout of each session GET, so one poll can block for up to ten
         /// seconds plus the fixed delay.
         /// </summary>
-        private const int WaitingTimeFromVivaWalled = 10000; // время ожидания ответа от веривы
+        private const int WaitingTimeFromVivaWallet = 10000; // время ожидания ответа от веривы
         
         /// <summary>
         /// Returns null with error set on any failure; a caller must check error before touching
@@ -181,7 +181,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
         /// Flow: get a token, open the session with POST, then poll the session with GET until the
         /// reply carries a message, a hard error occurs, or the cancel wait runs out.
         /// </summary>
-        private static Response StartProcessing(PaymentType sale, SaleRequest request, CancellationToken token, out string error)
+        private static Response StartProcessing(PaymentType paymentType, SaleRequest request, CancellationToken token, out string error)
         {
             // Получить токен
             var token_response = Auth(out error);
@@ -191,9 +191,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
             }
             // The enum's member value becomes the action suffix of the transactions path, so Sale
             // and Refund only differ by this path.
-            var payf_typ = sale.GetEnumMemberValue();
+            var transactionUrl = paymentType.GetEnumMemberValue();
             // Открыть сессию
-            POST(request, "/ecr/isv/v1/transactions:" + payf_typ , out error, token_response.access_token);
+            POST(request, "/ecr/isv/v1/transactions:" + transactionUrl, out error, token_response.access_token);
 
             if (!string.IsNullOrEmpty(error))
             {
@@ -369,7 +369,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 var request = WebRequest.Create(uri);
                 request.Headers.Add("Authorization", "Bearer " + token);
                 request.Method = "GET";
-                request.Timeout = WaitingTimeFromVivaWalled; //10 секунд ожидание ответа от веривы
+                request.Timeout = WaitingTimeFromVivaWallet; //10 секунд ожидание ответа от веривы
                 var resp = (HttpWebResponse)request.GetResponse();
                 string response_string;
                 using (var reader = new StreamReader(resp.GetResponseStream()))
@@ -394,7 +394,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
 
                 // With default WebRequest settings a non-2xx status throws a WebException, so this
                 // line is normally reached only for other non-error codes such as 1xx or 3xx.
-                error = GerErrorData(response_string);
+                error = GetErrorData(response_string);
                 _log.FinishMethod("return null, error is", error);
                 return null;
             }
@@ -439,7 +439,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                     return response_string;
                 }
 
-                error = GerErrorData(response_string);
+                error = GetErrorData(response_string);
                 return null;
             }
             catch (WebException webex)
@@ -458,7 +458,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
         /// Returns the JSON "detail" field when the body is a JSON object that has one, otherwise
         /// the raw body. A body with leading whitespace is treated as non-JSON.
         /// </summary>
-        private static string GerErrorData(string response_string)
+        private static string GetErrorData(string response_string)
         {
             string error = response_string;
             

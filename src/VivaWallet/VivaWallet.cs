@@ -45,7 +45,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
 
         private const int SessionIsBeginProcessed = 202;
 
-        private const int WaitingTimeFromVivaWalled = 10000;
+        private const int WaitingTimeFromVivaWallet = 10000;
 
         private const int WaitingTimeBeforeRequest = 1000;
 
@@ -60,7 +60,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
             try
             {
                 int attempt = 0;
-                while (attempt < 3)
+                while (attempt < _maxCount)
                 {
                     string url = Settings.Default.auth_server.TrimEnd('/') + "/connect/token";
                     using (var wc = new WebClient())
@@ -169,7 +169,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
         /// Starts the transaction, then polls the session. It returns the first response with a
         /// non-empty Message, or null with error set.
         /// </summary>
-        private static Response StartProcessing(Enums.PaymentType sale, SaleRequest request, CancellationToken token, out string error)
+        private static Response StartProcessing(Enums.PaymentType paymentType, SaleRequest request, CancellationToken token, out string error)
         {
             // Auth returns null whenever error is set, so this check guards the access_token
             // dereference below.
@@ -179,7 +179,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 return null;
             }
 
-            var transactionUrl = sale.GetEnumMemberValue();
+            var transactionUrl = paymentType.GetEnumMemberValue();
             // The POST body is ignored; only error decides. GetErrorPOST sets error even when it
             // returns a body.
             POST(request, "/ecr/isv/v1/transactions:" + transactionUrl, out error, token_response.access_token);
@@ -320,7 +320,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                 request.Headers.Add("Authorization", "Bearer " + token);
 
                 request.Method = "GET";
-                request.Timeout = WaitingTimeFromVivaWalled;
+                request.Timeout = WaitingTimeFromVivaWallet;
 
                 var response = (HttpWebResponse)request.GetResponse();
                 // The body is closed once read, so its connection goes back to the pool; an
@@ -346,7 +346,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                     return answ;
                 }
 
-                error = GerErrorData(answ);
+                error = GetErrorData(answ);
 
                 _log.FinishMethod("return null, error is", error);
                 return null;
@@ -391,7 +391,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
                     error = null;
                     return answer;
                 }
-                error = GerErrorData(answer);
+                error = GetErrorData(answer);
                 return null;
             }
             catch (WebException webEx)
@@ -410,7 +410,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
         /// Uses the "detail" field of a JSON body, or else the whole body. Example: {"detail":"x"}
         /// becomes "x".
         /// </summary>
-        private static string GerErrorData(string response_string)
+        private static string GetErrorData(string response_string)
         {
             string error = response_string;
             if (response_string.StartsWith("{"))
