@@ -30,7 +30,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
       IPaymentDataContext context)
     {
       PaymentAdditionalData additionalData = this.GetPaymentAdditionalData(orderId, viewManager);
-      context.SetCustomData(PluginHelpers.TrySerialize<PaymentAdditionalData>(additionalData));
+      context.SetCustomData(PluginHelpers.TrySerialize(additionalData));
     }
 
     private PaymentAdditionalData GetPaymentAdditionalData(
@@ -61,37 +61,16 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
       };
       if (Settings.Default.enableTips)
       {
-        Decimal amount = order.ResultSum;
-        IReadOnlyList<IPaymentItem> payments = order.Payments;
-        Decimal? paidSumResult;
         // With no payments collection, the remaining sum falls back to 0 rather than the full
         // order sum.
-        if (payments == null)
-        {
-          paidSumResult = new Decimal?();
-        }
-        else
-        {
-          IEnumerable<IPaymentItem> source = (IEnumerable<IPaymentItem>) payments;
-          Func<IPaymentItem, Decimal> selector = (Func<IPaymentItem, Decimal>) (x => x.Sum);
-          paidSumResult = source != null ? new Decimal?(source.Sum<IPaymentItem>(selector)) : new Decimal?();
-        }
-        Decimal? paidSum = paidSumResult;
+        Decimal? paidSum = order.Payments?.Sum(x => x.Sum);
         // Remaining sum is the order total minus the sum of existing payment items, e.g. 50.00
         // ordered and 20.00 already paid leaves 30.00.
-        Decimal? remainingSumResult = paidSum.HasValue ? new Decimal?(amount - paidSum.GetValueOrDefault()) : new Decimal?();
-        Decimal remainingSum = remainingSumResult ?? 0.0M;
-        IViewManager chooserViewManager = viewManager;
-        string payWithTipsFormat = Resource.CollectData_PayWithTipsOrderSumPayd;
-        amount = order.ResultSum;
-        string orderSumText = amount.ToString("0.00");
-        string remainingSumText = remainingSum.ToString("0.00");
-        string message = string.Format(payWithTipsFormat, (object) orderSumText, (object) remainingSumText);
-        List<string> choiseList = stringList;
+        Decimal remainingSum = (order.ResultSum - paidSum) ?? 0.0M;
+        string message = string.Format(Resource.CollectData_PayWithTipsOrderSumPayd, order.ResultSum.ToString("0.00"), remainingSum.ToString("0.00"));
         int defaultIndex = -1;
-        ButtonWidth buttonWidth = ButtonWidth.Wide;
-        string footer = (string) null;
-        int selectChoice = chooserViewManager.ShowChooserPopup(message, (IList<string>) choiseList, defaultIndex, buttonWidth, footer);
+        string footer = null;
+        int selectChoice = viewManager.ShowChooserPopup(message, stringList, defaultIndex, ButtonWidth.Wide, footer);
         additionalData.Choice = selectChoice;
         switch (selectChoice)
         {
@@ -99,10 +78,10 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
           case 1:
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
             PluginContext.Log.Debug("CollectData :: external screen started");
-            KeypadWindow keypadWindow = (KeypadWindow) null;
+            KeypadWindow keypadWindow = null;
             // The keypad is a WPF window, so it must be created and shown on the UI dispatcher;
             // the task only marshals that call and is waited on below.
-            Task keypadTask = new Task((Action) (() => System.Windows.Application.Current.Dispatcher.Invoke((Action) (() =>
+            Task keypadTask = new Task(() => System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
               try
               {
@@ -114,7 +93,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
               {
                 PluginContext.Log.Info(ex.ToString());
               }
-            }))));
+            }));
             keypadTask.Start();
             // Blocks until the modal keypad closes, so keypadWindow.Result is final when read.
             keypadTask.Wait();
@@ -131,12 +110,11 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                   // remaining sum is rejected with a popup and no tip.
                   if (result > remainingSum)
                   {
-                    Decimal tipAmount = result - remainingSum;
-                    additionalData.TipAmount = tipAmount;
+                    additionalData.TipAmount = result - remainingSum;
                     additionalData.ToPay = result - additionalData.TipAmount;
                     break;
                   }
-                  viewManager.ShowOkPopup(VivaWalletPaymentProcessor.PaymentSystemName, Resource.CollectData_AmountWithTipsLessOrderSumSumNotAccepted, (string) null);
+                  viewManager.ShowOkPopup(VivaWalletPaymentProcessor.PaymentSystemName, Resource.CollectData_AmountWithTipsLessOrderSumSumNotAccepted, null);
                   break;
                 case 1:
                   additionalData.TipAmount = result;
@@ -151,13 +129,8 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         PluginContext.Log.Debug("CollectData :: external screen finished");
         if (additionalData.TipAmount > 0M)
         {
-          IViewManager tipViewManager = viewManager;
-          string title = VivaWalletPaymentProcessor.PaymentSystemName;
-          string yourTippingFormat = Resource.CollectData_YourTipping;
-          amount = additionalData.TipAmount;
-          string tipAmountText = amount.ToString("0.00");
-          string tipMessage = string.Format(yourTippingFormat, (object) tipAmountText);
-          tipViewManager.ShowOkPopup(title, tipMessage, (string) null);
+          string tipMessage = string.Format(Resource.CollectData_YourTipping, additionalData.TipAmount.ToString("0.00"));
+          viewManager.ShowOkPopup(VivaWalletPaymentProcessor.PaymentSystemName, tipMessage, null);
         }
       }
       return additionalData;
@@ -177,7 +150,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
       IPaymentDataContext context)
     {
       string customData = context.GetCustomData();
-      PaymentAdditionalData additionalData = customData == null ? (PaymentAdditionalData) null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData);
+      PaymentAdditionalData additionalData = customData == null ? null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData);
       // The payment item is removed before throwing so that no item is left behind without its
       // tipping data.
       if (additionalData == null)
@@ -186,7 +159,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         throw new Brarovo.Front.Api.Exceptions.PaymentActionFailedException("Tipping data not exist.", false);
       }
       if (additionalData.TipAmount > 0M)
-        operationService.ChangePaymentItemSum(additionalData.ToPay, new Decimal?(), new Decimal?(), paymentItem, operationService.GetOrderById(order.Id), PluginHelpers.GetCredentials(operationService));
+        operationService.ChangePaymentItemSum(additionalData.ToPay, null, null, paymentItem, operationService.GetOrderById(order.Id), PluginHelpers.GetCredentials(operationService));
     }
   }
 }
