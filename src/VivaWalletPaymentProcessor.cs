@@ -42,9 +42,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         {
             get
             {
-                return Enumerable.LastOrDefault(PluginContext.Operations.GetPaymentTypes(), (Func<IPaymentType, bool>)(paymentType => paymentType.Kind == PaymentTypeKind.External
+                return PluginContext.Operations.GetPaymentTypes().LastOrDefault(paymentType => paymentType.Kind == PaymentTypeKind.External
                                                                                                                          && PluginContext.Operations.GetPaymentSystemKey(paymentType) == PaymentSystemKey
-                ));
+                );
             }
         }
 
@@ -62,7 +62,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         {
             try
             {
-                PluginContext.Log.Info(string.Format("Start pay order #{0}, the amount is {1}", (object)order.Number, (object)sum));
+                PluginContext.Log.Info(string.Format("Start pay order #{0}, the amount is {1}", order.Number, sum));
                 // A zero sum is refused before any terminal or UI interaction.
                 if (sum == 0M)
                     throw new PaymentActionFailedException(Resource.SumCantbeNull, false);
@@ -74,17 +74,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                 // Blocks until the terminal answers or the token is cancelled by the wait window
                 // being closed.
                 Response response = VivaWallet.VivaWallet.Sale(request, source.Token, out error);
-                Response saleResponse = response;
-                string label;
-                if (response != null)
-                {
-                    string applicationLabel = saleResponse.ApplicationLabel;
-                    label = applicationLabel;
-                }
-                else
-                    label = (string)null;
-                string applicationLabelText = label ?? string.Empty;
-                string cardType = PluginHelpers.GetCardType(applicationLabelText);
+                string cardType = PluginHelpers.GetCardType(response?.ApplicationLabel ?? string.Empty);
                 // The wait window closes before errors are checked, so it never stays open after a
                 // failure.
                 VivaWalletPaymentProcessor.ClosedWaitingWindow(waitWindow);
@@ -96,14 +86,14 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                     throw new PaymentActionFailedException(response.Message, false);
                 // The local record is written before rollback data is set, so a storage failure
                 // aborts the payment as failed.
-                this.CreateEntities(paymentItem.Id, order.Id, cashier, sum, cardType, JsonConvert.SerializeObject((object)request), JsonConvert.SerializeObject((object)response), false);
+                this.CreateEntities(paymentItem.Id, order.Id, cashier, sum, cardType, JsonConvert.SerializeObject(request), JsonConvert.SerializeObject(response), false);
                 // The terminal response is kept as rollback data; ReturnPayment needs its
                 // SessionId and TipAmount.
-                context.SetRollbackData<Response>(response);
+                context.SetRollbackData(response);
                 context.SetInfoForReports(response.PrimaryAccountNumberMasked, cardType);
                 if (tips != null)
                     this.ProcessTips(response, order, tips, operationService, context);
-                if (!Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.print_receipt)
+                if (!Settings.Default.print_receipt)
                     return;
                 printer.Print(new ReceiptSlip()
                 {
@@ -128,7 +118,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
 
         private static void ClosedWaitingWindow(WaitWindow waitWindow)
         {
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 try
                 {
@@ -139,26 +129,26 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                 {
                     PluginContext.Log.Error(ex.ToString());
                 }
-            }));
+            });
         }
 
         private static WaitWindow StartWaitingWindow(
           CancellationTokenSource source)
         {
-            WaitWindow waitWindow = (WaitWindow)null;
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            WaitWindow waitWindow = null;
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 waitWindow = new WaitWindow(Resource.PleasePresentYourCard);
                 waitWindow.Show();
                 // Closing the window cancels the sale token, which lets the cashier abort waiting
                 // for the card; the check avoids cancelling twice.
-                waitWindow.Closing += (System.ComponentModel.CancelEventHandler)((o, e) =>
+                waitWindow.Closing += (o, e) =>
                 {
                     if (source.IsCancellationRequested)
                         return;
                     source.Cancel();
-                });
-            }));
+                };
+            });
             return waitWindow;
         }
 
@@ -170,11 +160,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         {
             Decimal tipsAmount = PluginHelpers.GetTipsAmount(tipping);
             // The ISV amount is sent in minor units: e.g. 1.234 rounds to 1.23 and becomes 123.
-            int? isvAmount = new int?((int)(Math.Round(PluginHelpers.GetIsvAmount(sum), 2) * 100M));
-            string terminal_merchant_id = Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.terminal_merchant_id;
-            string isvSourceCode = ISVSettings.ISV_sourceCode;
-            IsvDetails isvDetails = IsvDetails.CreateNew(isvAmount, terminal_merchant_id, isvSourceCode);
-            return SaleRequest.CreateNew(transactionId.ToString(), Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.terminal_id, "braratro", PluginHelpers.ToMoney(sum), Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.currency, "braratro-order-" + orderNumber.ToString(), PluginHelpers.ToMoney(tipsAmount), isvDetails, null);
+            int isvAmount = (int)(Math.Round(PluginHelpers.GetIsvAmount(sum), 2) * 100M);
+            IsvDetails isvDetails = IsvDetails.CreateNew(isvAmount, Settings.Default.terminal_merchant_id, ISVSettings.ISV_sourceCode);
+            return SaleRequest.CreateNew(transactionId.ToString(), Settings.Default.terminal_id, "braratro", PluginHelpers.ToMoney(sum), Settings.Default.currency, "braratro-order-" + orderNumber, PluginHelpers.ToMoney(tipsAmount), isvDetails, null);
         }
 
         /// <summary>
@@ -191,37 +179,37 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
         {
             tipping.CardNumber = response?.PrimaryAccountNumberMasked;
             tipping.CardType = response?.ApplicationLabel;
-            context.SetCustomData(PluginHelpers.TrySerialize<PaymentAdditionalData>(tipping));
-            if (!Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.enableTips)
+            context.SetCustomData(PluginHelpers.TrySerialize(tipping));
+            if (!Settings.Default.enableTips)
                 return;
             PluginContext.Log.Debug("Pay.ProcessTips :: Trying to add tips");
             if (tipping.TipAmount == 0M)
                 return;
-            PluginContext.Log.Debug(string.Format("Pay.ProcessTips :: Tips amount {0}", (object)tipping.TipAmount));
+            PluginContext.Log.Debug(string.Format("Pay.ProcessTips :: Tips amount {0}", tipping.TipAmount));
             // Only donation types that accept this plugin's external payment type qualify; if none
             // is found the tip is logged and skipped.
-            IDonationType donationType = operationService.GetDonationTypesCompatibleWith(order).FirstOrDefault<IDonationType>((Func<IDonationType, bool>)(dt => Enumerable.Any<IPaymentType>(dt.PaymentTypes, (Func<IPaymentType, bool>)(x => x.Kind == PaymentTypeKind.External && x.Id == VivaWalletPaymentProcessor.PaymentType.Id))));
+            IDonationType donationType = operationService.GetDonationTypesCompatibleWith(order).FirstOrDefault(dt => dt.PaymentTypes.Any(x => x.Kind == PaymentTypeKind.External && x.Id == VivaWalletPaymentProcessor.PaymentType.Id));
             if (donationType == null)
             {
                 PluginContext.Log.Debug("Pay.ProcessTips :: Suitable donationType wasn't found");
             }
             else
             {
-                PluginContext.Log.Debug(string.Format("Pay.ProcessTips :: donationType is {0} - {1}", (object)donationType.Name, (object)donationType.Id));
-                IPaymentType donationPayment = Enumerable.FirstOrDefault<IPaymentType>((IEnumerable<IPaymentType>)donationType.PaymentTypes, (Func<IPaymentType, bool>)(x => x.Kind == PaymentTypeKind.External && x.Id == VivaWalletPaymentProcessor.PaymentType.Id));
+                PluginContext.Log.Debug(string.Format("Pay.ProcessTips :: donationType is {0} - {1}", donationType.Name, donationType.Id));
+                IPaymentType donationPayment = donationType.PaymentTypes.FirstOrDefault(x => x.Kind == PaymentTypeKind.External && x.Id == VivaWalletPaymentProcessor.PaymentType.Id);
                 if (donationPayment == null)
                 {
                     PluginContext.Log.Debug("Pay.ProcessTips :: Selected donationType does'nt contain suitable paymentType");
                 }
                 else
                 {
-                    PluginContext.Log.Debug(string.Format("Pay.ProcessTips :: paymentType is {0} - {1}", (object)donationPayment.Name, (object)donationPayment.Id));
+                    PluginContext.Log.Debug(string.Format("Pay.ProcessTips :: paymentType is {0} - {1}", donationPayment.Name, donationPayment.Id));
                     PluginContext.Log.Debug("Pay.ProcessTips :: Donation adding started");
                     tipping.SilentPay = true;
-                    operationService.AddDonation(order, donationType, donationPayment, (IPaymentItemAdditionalData)new ExternalPaymentItemAdditionalData()
+                    operationService.AddDonation(order, donationType, donationPayment, new ExternalPaymentItemAdditionalData()
                     {
-                        CustomData = PluginHelpers.TrySerialize<PaymentAdditionalData>(tipping)
-                    }, false, tipping.TipAmount, PluginHelpers.GetCredentials(operationService), (IOrderGuestItem)null);
+                        CustomData = PluginHelpers.TrySerialize(tipping)
+                    }, false, tipping.TipAmount, PluginHelpers.GetCredentials(operationService), null);
                     PluginContext.Log.Debug("Pay.ProcessTips :: Donation adding finished");
                 }
             }
@@ -239,7 +227,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
             string customData = context.GetCustomData();
             // Falls back to asking the cashier when CollectData left no custom data, for example
             // when the payment is started without it.
-            PaymentAdditionalData paymentAdditionalData = (customData == null ? (PaymentAdditionalData)null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData)) ?? this.GetPaymentAdditionalData(order, viewManager);
+            PaymentAdditionalData paymentAdditionalData = (customData == null ? null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData)) ?? this.GetPaymentAdditionalData(order, viewManager);
             if (paymentAdditionalData == null)
             {
                 operationService.DeletePaymentItem(paymentItem, operationService.GetOrderById(order.Id), PluginHelpers.GetCredentials(operationService));
@@ -250,7 +238,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
             if (paymentAdditionalData.TipAmount > 0M)
             {
                 total += paymentAdditionalData.TipAmount;
-                if (!viewManager.ShowYesNoPopup(VivaWalletPaymentProcessor.PaymentSystemName, string.Format(Resource.PaymentProcessor_Pay_TotalWithTipsContinue, (object)total), (string)null, (string)null))
+                if (!viewManager.ShowYesNoPopup(VivaWalletPaymentProcessor.PaymentSystemName, string.Format(Resource.PaymentProcessor_Pay_TotalWithTipsContinue, total), null, null))
                     throw new PaymentActionCancelledException("Cancelled by user", false);
             }
             return paymentAdditionalData;
@@ -274,10 +262,10 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
             try
             {
                 string customData = context.GetCustomData();
-                PaymentAdditionalData additionalData = customData == null ? (PaymentAdditionalData)null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData);
+                PaymentAdditionalData additionalData = customData == null ? null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData);
                 if (additionalData == null)
                     throw new Exception("PaymentAdditionalData doesn't exist.");
-                PluginContext.Log.Debug((object)additionalData);
+                PluginContext.Log.Debug(additionalData);
                 PluginContext.Log.Debug("PaySilently :: (SetInfoForReports) - (" + additionalData?.CardNumber + " / " + additionalData?.CardType + ")");
                 context.SetInfoForReports(additionalData?.CardNumber, additionalData?.CardType);
                 PluginContext.Log.Debug("PaySilently :: finished.");
