@@ -134,9 +134,9 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
           IViewManager viewManager,
           IPaymentDataContext context)
         {
-            Extensions.WatchTimer((Action)(() =>
+            Extensions.WatchTimer(() =>
             {
-                PluginContext.Log.Info(string.Format("Start return payment for order #{0}, the amount is {1}", (object)orderId, (object)sum));
+                PluginContext.Log.Info(string.Format("Start return payment for order #{0}, the amount is {1}", orderId, sum));
                 Response rollbackData = context.GetRollbackData<Response>();
                 // A refund needs the SessionId of the original sale taken from rollback data;
                 // without it the refund fails before any UI is shown.
@@ -150,21 +150,21 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                     int tipAmount = rollbackData?.TipAmount ?? 0;
                     SaleRequest refundRequest = this.CreateRefundRequest(rollbackData.SessionId, sum, tipAmount, orderById.Number);
                     CancellationTokenSource source = new CancellationTokenSource();
-                    WaitWindow waitWindow = (WaitWindow)null;
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    WaitWindow waitWindow = null;
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         waitWindow = new WaitWindow("Please wait");
                         waitWindow.Show();
-                        waitWindow.Closing += (CancelEventHandler)((o, e) =>
+                        waitWindow.Closing += (o, e) =>
                         {
                             if (source.IsCancellationRequested)
                                 return;
                             source.Cancel();
-                        });
-                    }));
+                        };
+                    });
                     // In cash-only refund mode, the device is not contacted and nothing is stored,
                     // yet the method still returns successfully.
-                    if (Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.onlyCashRefunds)
+                    if (Settings.Default.onlyCashRefunds)
                     {
                         PluginContext.Log.Info("onlyCashRefunds = true, refund command didn't send to device");
                         VivaWalletPaymentProcessor.CloseWindow(waitWindow);
@@ -177,10 +177,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                         // Falls back to the original sale's card label when the refund response
                         // carries none.
                         if (refundResponse == null || string.IsNullOrEmpty(refundResponse?.ApplicationLabel))
-                        {
-                            string applicationLabel = rollbackData?.ApplicationLabel;
-                            cardType = PluginHelpers.GetCardType(applicationLabel != null ? applicationLabel : string.Empty);
-                        }
+                            cardType = PluginHelpers.GetCardType(rollbackData?.ApplicationLabel ?? string.Empty);
                         else
                             cardType = PluginHelpers.GetCardType(refundResponse?.ApplicationLabel);
                         VivaWalletPaymentProcessor.CloseWindow(waitWindow);
@@ -190,10 +187,10 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                             throw new PaymentActionFailedException(refundResponse.Message, false);
                         // Refund records are keyed by this transactionId, not by a payment item
                         // id.
-                        this.CreateEntities(transactionId, orderId.Value, cashier, sum, cardType, JsonConvert.SerializeObject((object)refundRequest), JsonConvert.SerializeObject((object)refundResponse), true);
-                        context.SetRollbackData<Response>(refundResponse);
+                        this.CreateEntities(transactionId, orderId.Value, cashier, sum, cardType, JsonConvert.SerializeObject(refundRequest), JsonConvert.SerializeObject(refundResponse), true);
+                        context.SetRollbackData(refundResponse);
                         context.SetInfoForReports(refundResponse.PrimaryAccountNumberMasked, cardType);
-                        if (!Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.print_receipt)
+                        if (!Settings.Default.print_receipt)
                             return;
                         printer.Print(new ReceiptSlip()
                         {
@@ -215,12 +212,12 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                 {
                     PluginContext.Log.Info("Return payment finish");
                 }
-            }));
+            });
         }
 
         private static void CloseWindow(WaitWindow waitWindow)
         {
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 try
                 {
@@ -230,7 +227,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
                 {
                     PluginContext.Log.Error(ex.ToString());
                 }
-            }));
+            });
         }
 
         private SaleRequest CreateRefundRequest(
@@ -239,16 +236,11 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
           int tipAmount,
           int orderNumber)
         {
-            Guid guid = Guid.NewGuid();
-            int? amountVAT = new int?(0);
-            string terminal_merchant_id = Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.terminal_merchant_id;
-            string isvSourceCode = ISVSettings.ISV_sourceCode;
-            IsvDetails isvDetails = IsvDetails.CreateNew(amountVAT, terminal_merchant_id, isvSourceCode);
-            string sessionId = paymentSessionId;
+            IsvDetails isvDetails = IsvDetails.CreateNew(0, Settings.Default.terminal_merchant_id, ISVSettings.ISV_sourceCode);
             // Adds the tip amount from the sale response to the refund sum, e.g. 30.00 is 3000
             // minor units, plus a tip of 500 gives 3500. The separate tip field is sent as 0, and
             // the session id links the refund to the original sale.
-            return SaleRequest.CreateNew(guid.ToString(), Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.terminal_id, "braratro", PluginHelpers.ToMoney(sum) + tipAmount, Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.currency, "braratro-order-" + orderNumber.ToString(), 0, isvDetails, sessionId);
+            return SaleRequest.CreateNew(Guid.NewGuid().ToString(), Settings.Default.terminal_id, "braratro", PluginHelpers.ToMoney(sum) + tipAmount, Settings.Default.currency, "braratro-order-" + orderNumber, 0, isvDetails, paymentSessionId);
         }
     }
 }
