@@ -98,7 +98,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
 
         private void ValidateSettings()
         {
-            if ( String.IsNullOrEmpty(Brarovo.Front.Api.VivaWalletPaymentPlugin.Properties.Settings.Default.ISV_clientId))
+            if ( String.IsNullOrEmpty(Settings.Default.ISV_clientId))
             {
                 string errMsg = Resource.ISVClientIdIsEmptyErrorMessage;
                 PluginContext.Log.Error("VivaWalletPaymentPlugin :: ValidateSettings :: " + errMsg);

@@ -20,7 +20,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
       try
       {
         string customData = context.GetCustomData();
-        PaymentAdditionalData additionalData = customData == null ? (PaymentAdditionalData) null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData);
+        PaymentAdditionalData additionalData = customData == null ? null : PluginHelpers.TryDeserialize<PaymentAdditionalData>(customData);
         if (additionalData == null)
           throw new Exception("PaymentAdditionalData not exist.");
         PluginContext.Log.Debug("CanPaySilently :: PaymentAdditionalData exist.");
@@ -30,7 +30,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin
       {
         PluginContext.Log.Error("CanPaySilently :: " + ex.Message, ex);
       }
-      PluginContext.Log.Debug(string.Format("CanPaySilently :: finished with result {0}.", (object) result));
+      PluginContext.Log.Debug(string.Format("CanPaySilently :: finished with result {0}.", result));
       return result;
     }
   }

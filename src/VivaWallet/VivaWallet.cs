@@ -313,7 +313,7 @@ namespace Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet
             needRepeat = false;
             try
             {
-                System.Threading.Thread.Sleep(WaitingTimeBeforeRequest);
+                Thread.Sleep(WaitingTimeBeforeRequest);
                 string url = Settings.Default.server.TrimEnd('/') + path;
                 PluginContext.Log.Info(url);
                 var request = WebRequest.Create(url);
