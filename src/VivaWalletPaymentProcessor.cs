@@ -14,7 +14,6 @@ using Brarovo.Front.Api.VivaWalletPaymentPlugin.Storage;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.VivaWallet;
 using Brarovo.Front.Api.VivaWalletPaymentPlugin.WpfWindow;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows;
